@@ -13,7 +13,7 @@ namespace MobileTime_vNext.ViewModels
         #region Properties
         string Logger = "MobileTime.ModelViews.TaskSearchViewModel";
 
-        private readonly Services.IPageService _pageService;
+        private readonly IPageService _pageService;
 
         private DashboardViewModel  _viewModel;
                              
@@ -43,7 +43,7 @@ namespace MobileTime_vNext.ViewModels
 
         #region Singleton
 
-        public TaskSearchViewModel( DashboardViewModel viewmodel, Services.IPageService pageService )
+        public TaskSearchViewModel( DashboardViewModel viewmodel, IPageService pageService )
         {
             _pageService = pageService;
 

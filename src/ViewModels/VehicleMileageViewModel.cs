@@ -16,7 +16,7 @@ namespace MobileTime_vNext.ViewModels
         #region Properties
         string Logger = "MobileTime.ModelViews.VehicleMileageViewModel";
 
-        private readonly Services.IPageService _pageService;
+        private readonly IPageService _pageService;
 
         private DashboardViewModel _viewModel;
 
@@ -162,7 +162,7 @@ namespace MobileTime_vNext.ViewModels
         #endregion
 
         #region Singleton
-        public VehicleMileageViewModel( Services.IPageService pageService )
+        public VehicleMileageViewModel( IPageService pageService )
         {
             _pageService = pageService;
 

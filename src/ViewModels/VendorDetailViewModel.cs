@@ -9,7 +9,7 @@ namespace MobileTime_vNext.ViewModels
 {
     public class VendorDetailViewModel : BaseViewModel
     {
-        private readonly Services.IPageService _pageService;
+        private readonly IPageService _pageService;
 
         private string _VendorName ;
         public string VendorName
@@ -39,7 +39,7 @@ namespace MobileTime_vNext.ViewModels
         public event EventHandler<string> VendorSaved;
         #endregion
         public string Logger = "MobileTime.ModelViews.VendorDetailViewModel";
-        public VendorDetailViewModel( Services.IPageService pageService )
+        public VendorDetailViewModel( IPageService pageService )
         {
             _pageService = pageService;
 

@@ -13,7 +13,7 @@ namespace MobileTime_vNext.ViewModels
     public class VendorSearchViewModel : BaseViewModel
     { 
         #region Properties
-        private readonly Services.IPageService _pageService;
+        private readonly IPageService _pageService;
 
         public ObservableCollection<Vendor> Vendors { get; private set; } = new ObservableCollection<Vendor>();
 
@@ -55,7 +55,7 @@ namespace MobileTime_vNext.ViewModels
 
         #region Singleton
         public string Logger = "MobileTime.ModelViews.VendorSearchViewModel";
-        public VendorSearchViewModel( Services.IPageService pageService )
+        public VendorSearchViewModel( IPageService pageService )
         {
             _pageService = pageService;
 
