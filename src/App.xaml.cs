@@ -287,8 +287,8 @@ namespace MobileTime_vNext
         /// <summary>
         /// Runs on every connectivity change. Going offline disposes the current timer and sets
         /// status to Offline. Coming back sets Available and creates a fresh timer with the same
-        /// 10-second due time and period. In both cases a new DashboardViewModel is built so
-        /// UpdateCurrentStatus can push the new status.
+        /// 10-second due time and period. In both cases UpdateCurrentStatus pushes the new status to
+        /// the Home tab's DashboardViewModel.
         /// </summary>
         void Current_ConnectivityChanged(object sender, ConnectivityChangedEventArgs e)
         {
@@ -307,8 +307,8 @@ namespace MobileTime_vNext
                 t = new System.Threading.Timer(checker.CheckStatus, autoEvent, 10000, 10000);
             }
 
-            var dvm = new DashboardViewModel(new PageService());
-            dvm.UpdateCurrentStatus();
+            var dvm = (((MainPage as TabbedPage)?.Children[0] as NavigationPage)?.RootPage as DashboardView)?.ViewModel;
+            dvm?.UpdateCurrentStatus();
         }
 
         protected override void OnStart()

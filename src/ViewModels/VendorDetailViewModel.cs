@@ -58,9 +58,8 @@ namespace MobileTime_vNext.ViewModels
                 if( !String.IsNullOrEmpty(VendorName ))
                 {
                     Int32 _result = -1;
-                    if( UseCurrentPosition ) 
                     {
-                        await VendorStore.CreateVendor(App.AuthToken, VendorName, App.CurrentPosition.Longitude, App.CurrentPosition.Latitude);
+                        await VendorStore.CreateVendor(App.AuthToken, VendorName, UseCurrentPosition ? App.CurrentPosition.Longitude : 0, UseCurrentPosition ? App.CurrentPosition.Latitude : 0);
                        
                         if( App.VerboseLogging )
                         {
@@ -69,10 +68,10 @@ namespace MobileTime_vNext.ViewModels
 
                         VendorSaved?.Invoke( new EventArgs(), VendorName );
                     }
-                    else
-                    {
-                        await _pageService.DisplayAlert("Create Vendor", "Vendor name is required!", "OK");
-                    }
+                }
+                else
+                {
+                    await _pageService.DisplayAlert("Create Vendor", "Vendor name is required!", "OK");
                 }
             }
             catch(Exception innerEx)

@@ -1,0 +1,73 @@
+/*
+ * Test helper: a fresh server stand-in on a free loopback port, saved credentials in a folder of
+ * the test's own, and the phone stand-in running the real App against them.
+ */
+using System.Text.RegularExpressions;
+using Microsoft.AspNetCore.Builder;
+using Microsoft.Extensions.DependencyInjection;
+using MobileTime_vNext.StandIn;
+
+[assembly: Xunit.CollectionBehavior(DisableTestParallelization = true)]
+
+namespace MobileTime_vNext.Tests
+{
+    public sealed class AppRun : IDisposable
+    {
+        public WebApplication Server { get; }
+        public ServerState State { get; }
+        public Phone Phone { get; private set; }
+        public string Shown { get; private set; }
+        readonly PhoneSettings settings;
+
+        public AppRun(string permission = "Granted", string photo = "receipt.png")
+        {
+            Environment.SetEnvironmentVariable("XDG_DATA_HOME", Directory.CreateTempSubdirectory("mobiletime").FullName);
+            Server = ServerStandIn.Start("http://127.0.0.1:0");
+            State = Server.Services.GetRequiredService<ServerState>();
+            settings = new PhoneSettings { ServerUrl = ServerStandIn.Url(Server), LocationPermission = permission, PhotoFile = photo == null ? null : Path.Combine(AppContext.BaseDirectory, photo) };
+            Start();
+        }
+
+        /// <summary>Starts the app anew on this phone, as a user does after closing it.</summary>
+        public string Start()
+        {
+            Phone?.Dispose();
+            Phone = new Phone(settings);
+            Phone.Loop.RunUntilQuiet();
+            return Shown = Phone.Screen.Render();
+        }
+
+        public string SignIn(string user = "jdoe", string password = "Passw0rd!")
+        {
+            Do("login " + user + " " + password);
+            return WaitFor("Punched in since", "Currently not punched in");
+        }
+
+        public string Do(string command) => Shown = Phone.Do(command);
+
+        /// <summary>Waits until the screen shows one of the texts.</summary>
+        public string WaitFor(params string[] texts)
+        {
+            var until = DateTime.Now.AddSeconds(15);
+            while (!texts.Any(t => (Shown = Phone.Screen.Render()).Contains(t)) && DateTime.Now < until)
+                Phone.Loop.RunOne(100);
+            return Shown;
+        }
+
+        /// <summary>The number of the element on the screen's first line that holds text.</summary>
+        public int N(string text)
+        {
+            var line = Shown.Split('\n').FirstOrDefault(l => l.Contains(text) && Regex.IsMatch(l, @"\[\d+\]"))
+                ?? throw new InvalidOperationException("No element with " + text + " on:\n" + Shown);
+            return int.Parse(Regex.Match(line, @"\[(\d+)\]").Groups[1].Value);
+        }
+
+        public string Tap(string text) => Do("tap " + N(text));
+
+        public void Dispose()
+        {
+            Phone.Dispose();
+            Server.StopAsync().Wait();
+        }
+    }
+}
