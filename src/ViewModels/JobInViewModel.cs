@@ -394,6 +394,7 @@ namespace MobileTime_vNext.ViewModels
                 {
                     jobMaterialListView.TaskID = App.TaskID;
                 }
+                jobMaterialListView.CommandRefreshList.Execute(null);
 
                 JobMaterialListView newJobMaterialListView = new JobMaterialListView(jobMaterialListView);
                 await _PageService.PushAsync(newJobMaterialListView);

@@ -95,6 +95,14 @@ namespace MobileTime_vNext.ViewModels
                         var main = new MainPage();
 
                         Application.Current.MainPage = main;
+
+                        if (await CheckLocationPermission())
+                        {
+                            location = CrossGeolocator.Current;
+                            location.PositionChanged += Location_PositionChanged;
+                            await location.StartListeningAsync(TimeSpan.FromMinutes(5), 50);
+                            await GetCurrentPosition();
+                        }
                     }
                     else
                     {

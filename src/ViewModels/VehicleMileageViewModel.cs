@@ -214,7 +214,7 @@ namespace MobileTime_vNext.ViewModels
                     await OverrideToggled(v);
                 });
 
-            Task.Run( async () =>
+            Device.BeginInvokeOnMainThread( async () =>
             {
                 await GetVehicles();
             });

@@ -155,6 +155,7 @@ namespace MobileTime_vNext.ViewModels
 
             viewmodel.VendorSaved += async ( source, VendorName ) =>
             {
+                this._VendorSearchCache = await VendorStore.GetVendors(App.AuthToken, VendorName, 0, 0 );
                 await LoadVendors( VendorName, 0, 0 );
                 await _pageService.PopAsync();                
             };

@@ -20,8 +20,7 @@ namespace MobileTime_vNext.StandIn
 {
     public class PhoneSettings
     {
-        public string ServerUrl { get; set; }
-        public int ServerPort { get; set; } = 5080;
+        public string ServerUrl { get; set; } = "http://127.0.0.1:5080";
         public double Latitude { get; set; } = 40.7128;
         public double Longitude { get; set; } = -74.0060;
         public string LocationPermission { get; set; } = "Granted";
@@ -42,6 +41,7 @@ namespace MobileTime_vNext.StandIn
         public Phone(PhoneSettings settings)
         {
             Settings = settings;
+            NetworkProxy ??= HttpClient.DefaultProxy;
             Loop.Attach();
             Platform = new HostPlatformServices(Loop);
             Screen = new Screen(this);
@@ -117,7 +117,7 @@ namespace MobileTime_vNext.StandIn
             authenticator.OnPageLoading(reply.Headers.Location);
         }
 
-        static readonly IWebProxy NetworkProxy = HttpClient.DefaultProxy;
+        static IWebProxy NetworkProxy;
 
         /// <summary>Turns the phone's network off (every request the app sends is refused) or on, and tells the app.</summary>
         public void SetNetwork(bool on)

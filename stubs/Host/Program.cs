@@ -1,7 +1,7 @@
 /*
- * Starts the phone stand-in: reads hostsettings.json and --Key value overrides, starts the
- * server stand-in in this process unless ServerUrl names a running one, creates the app and shows
- * its screen, which is printed again whenever it changes. Each line typed is one touch command.
+ * Starts the phone stand-in: reads hostsettings.json and --Key value overrides, creates the app
+ * against the server stand-in at ServerUrl and shows its screen, which is printed again whenever
+ * it changes. Each line typed is one touch command.
  */
 using Microsoft.Extensions.Configuration;
 using MobileTime_vNext.StandIn;
@@ -11,8 +11,6 @@ var settings = new ConfigurationBuilder()
     .AddCommandLine(args)
     .Build()
     .Get<PhoneSettings>() ?? new PhoneSettings();
-if (string.IsNullOrEmpty(settings.ServerUrl))
-    settings.ServerUrl = ServerStandIn.Url(ServerStandIn.Start("http://127.0.0.1:" + settings.ServerPort));
 if (!string.IsNullOrEmpty(settings.PhotoFile) && !File.Exists(settings.PhotoFile))
     settings.PhotoFile = Path.Combine(AppContext.BaseDirectory, settings.PhotoFile);
 Console.WriteLine("Server stand-in: " + settings.ServerUrl + "   Commands: " + Screen.Commands);

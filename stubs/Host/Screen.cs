@@ -72,8 +72,11 @@ namespace MobileTime_vNext.StandIn
             shownPath = path;
         }
 
+        bool inRow;
+
         string Number(object element)
         {
+            if (inRow) return "-";
             numbered.Add(element);
             return "[" + numbered.Count + "]";
         }
@@ -127,7 +130,9 @@ namespace MobileTime_vNext.StandIn
                     for (int i = 0; i < cells.Count; i++)
                     {
                         var row = new StringBuilder();
+                        inRow = true;
                         if (cells[i] is ViewCell cell) Walk(cell.View, row);
+                        inRow = false;
                         var actions = cells[i].ContextActions.Count > 0 ? "   {" + string.Join(", ", cells[i].ContextActions.Select(a => a.Text)) + "}" : "";
                         text.AppendLine("  " + Number(cells[i]) + " " + row.ToString().Trim().Replace(Environment.NewLine, " | ") + actions);
                     }
@@ -225,7 +230,7 @@ namespace MobileTime_vNext.StandIn
                 case ("tap", Cell cell): Select(cell); break;
                 case ("tap", VisualElement field): Focus(field); break;
                 case ("focus", VisualElement field): Focus(field); break;
-                case ("type", InputView input): Focus(input); ((IVisualElementController)input).SetValueFromRenderer(InputView.TextProperty, value); break;
+                case ("type", InputView input): Type(input, value); break;
                 case ("pick", Picker picker): Pick(picker, value); break;
                 case ("select", Cell cell): Select(cell); break;
                 case ("action", Cell cell): Action(cell, value); break;
@@ -245,6 +250,20 @@ namespace MobileTime_vNext.StandIn
             if (focused != null) ((IVisualElementController)focused).SetValueFromRenderer(VisualElement.IsFocusedPropertyKey, false);
             focused = field;
             ((IVisualElementController)field).SetValueFromRenderer(VisualElement.IsFocusedPropertyKey, true);
+        }
+
+        /// <summary>Keys the text in one character at a time, letting the app answer each, as a keyboard does.</summary>
+        void Type(InputView input, string value)
+        {
+            Focus(input);
+            var typed = input.Text ?? "";
+            if (!value.StartsWith(typed) || value.Length == 0)
+                ((IVisualElementController)input).SetValueFromRenderer(InputView.TextProperty, typed = "");
+            foreach (var key in value.Substring(typed.Length))
+            {
+                ((IVisualElementController)input).SetValueFromRenderer(InputView.TextProperty, input.Text + key);
+                phone.Loop.RunUntilQuiet(150);
+            }
         }
 
         static void Toggle(Switch toggle) => ((IVisualElementController)toggle).SetValueFromRenderer(Switch.IsToggledProperty, !toggle.IsToggled);

@@ -108,6 +108,7 @@ namespace MobileTime_vNext.StandIn
                 case "WriteLog":
                     var trace = P("StackTrace") == "" ? "" : " | " + P("StackTrace");
                     s.Log.Add($"{now:s} {P("Kind")} {P("Level")} {P("Logger")} [{P("UserName")}] {P("Message")}{trace}");
+                    Console.WriteLine("Log: " + s.Log.Last());
                     return Bool(true);
                 case "ReturnAssetTypes": return Rows(s.AssetTypes.Select(t => new object[] { t }), ("AssetType", Str));
                 case "ReturnAssets":

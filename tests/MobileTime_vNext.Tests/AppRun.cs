@@ -18,6 +18,7 @@ namespace MobileTime_vNext.Tests
         public Phone Phone { get; private set; }
         public string Shown { get; private set; }
         readonly PhoneSettings settings;
+        readonly SynchronizationContext testContext = SynchronizationContext.Current;
 
         public AppRun(string permission = "Granted", string photo = "receipt.png")
         {
@@ -67,7 +68,8 @@ namespace MobileTime_vNext.Tests
         public void Dispose()
         {
             Phone.Dispose();
-            Server.StopAsync().Wait();
+            SynchronizationContext.SetSynchronizationContext(testContext);
+            Task.Run(() => Server.StopAsync()).Wait();
         }
     }
 }
