@@ -62,11 +62,13 @@ namespace MobileTime_vNext.StandIn
             App = new App();
         }
 
-        /// <summary>Runs one typed command, then the app's work until it goes quiet, and answers the screen.</summary>
+        /// <summary>Runs one typed command, then the app's work (and the screen's, such as loading a picture) until it goes quiet, and answers the screen.</summary>
         public string Do(string command)
         {
             Screen.Render();
             Loop.Invoke(() => Screen.Execute(command));
+            Loop.RunUntilQuiet();
+            Screen.Render();
             Loop.RunUntilQuiet();
             return Screen.Render();
         }

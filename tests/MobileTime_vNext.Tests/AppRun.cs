@@ -49,19 +49,37 @@ namespace MobileTime_vNext.Tests
         /// <summary>Waits until the screen shows one of the texts.</summary>
         public string WaitFor(params string[] texts)
         {
-            var until = DateTime.Now.AddSeconds(15);
-            while (!texts.Any(t => (Shown = Phone.Screen.Render()).Contains(t)) && DateTime.Now < until)
-                Phone.Loop.RunOne(100);
+            Until(() => texts.Any(t => (Shown = Phone.Screen.Render()).Contains(t)));
             return Shown;
         }
 
-        /// <summary>The number of the element on the screen's first line that holds text.</summary>
-        public int N(string text)
+        /// <summary>Runs the app until the server state (read under its lock) or the app meets done, for up to 15 s.</summary>
+        public bool Until(Func<bool> done, int seconds = 15)
         {
-            var line = Shown.Split('\n').FirstOrDefault(l => l.Contains(text) && Regex.IsMatch(l, @"\[\d+\]"))
-                ?? throw new InvalidOperationException("No element with " + text + " on:\n" + Shown);
-            return int.Parse(Regex.Match(line, @"\[(\d+)\]").Groups[1].Value);
+            var until = DateTime.Now.AddSeconds(seconds);
+            bool met;
+            while (!(met = Locked(done)) && DateTime.Now < until)
+                Phone.Loop.RunOne(100);
+            return met;
         }
+
+        public T Locked<T>(Func<T> read)
+        {
+            lock (State) return read();
+        }
+
+        /// <summary>The number of the element on the screen's first line that holds text.</summary>
+        public int N(string text) => Number(Lines().First(l => l.Contains(text) && Regex.IsMatch(l, @"\[\d+\]")));
+
+        /// <summary>The number of the first element below the label that holds text.</summary>
+        public int NAfter(string label) => Number(Lines().SkipWhile(l => !l.Contains(label)).Skip(1).First(l => Regex.IsMatch(l, @"^\s*\[\d+\]")));
+
+        /// <summary>The number of the element just above the label that holds text (a button beside its label).</summary>
+        public int NBefore(string label) => Number(Lines().TakeWhile(l => !l.Contains(label)).Last(l => Regex.IsMatch(l, @"^\s*\[\d+\]")));
+
+        string[] Lines() => Shown.Split('\n');
+
+        static int Number(string line) => int.Parse(Regex.Match(line, @"\[(\d+)\]").Groups[1].Value);
 
         public string Tap(string text) => Do("tap " + N(text));
 
