@@ -13,6 +13,7 @@ namespace MobileTime_vNext.Views
         {
             InitializeComponent();
             ViewModel = new JobListViewModel(new PageService());
+            AddNewJob.IsEnabled = ViewModel.CanCreateJob;
         }
 
         public JobListView(JobListViewModel viewmodel)

@@ -17,6 +17,7 @@ namespace MobileTime_vNext.Views
             InitializeComponent();
             _pageService = pageService;
             ViewModel = viewModel;
+            Create.IsEnabled = viewModel.CanCreateJob;
         }
         #endregion
 

@@ -5,6 +5,7 @@
  * Nothing is drawn; Screen.cs shows the pages as text.
  */
 using System.Collections.Concurrent;
+using System.Diagnostics;
 using System.Reflection;
 using System.Security.Cryptography;
 using System.Text;
@@ -48,11 +49,34 @@ namespace MobileTime_vNext.StandIn
             return true;
         }
 
-        /// <summary>Runs work until none has come for quietMs.</summary>
-        public void RunUntilQuiet(int quietMs = 300)
+        /// <summary>Runs work until none has come for quietMs and no request of the app's is on the network.</summary>
+        public void RunUntilQuiet(int quietMs = 100)
         {
-            while (RunOne(quietMs)) { }
+            while (RunOne(quietMs) || Requests.InFlight > 0) { }
         }
+    }
+
+    /// <summary>Counts the HTTP requests under way, from the events that HttpClient reports.</summary>
+    class Requests : IObserver<DiagnosticListener>, IObserver<KeyValuePair<string, object>>
+    {
+        static int inFlight;
+        public static int InFlight => inFlight;
+        static Requests() => DiagnosticListener.AllListeners.Subscribe(new Requests());
+
+        public void OnNext(DiagnosticListener listener)
+        {
+            if (listener.Name == "HttpHandlerDiagnosticListener")
+                listener.Subscribe(this);
+        }
+
+        public void OnNext(KeyValuePair<string, object> e)
+        {
+            if (e.Key == "System.Net.Http.HttpRequestOut.Start") Interlocked.Increment(ref inFlight);
+            else if (e.Key == "System.Net.Http.HttpRequestOut.Stop") Interlocked.Decrement(ref inFlight);
+        }
+
+        public void OnCompleted() { }
+        public void OnError(Exception error) { }
     }
 
     public class HostPlatformServices : IPlatformServices

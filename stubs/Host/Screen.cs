@@ -262,7 +262,7 @@ namespace MobileTime_vNext.StandIn
             foreach (var key in value.Substring(typed.Length))
             {
                 ((IVisualElementController)input).SetValueFromRenderer(InputView.TextProperty, input.Text + key);
-                phone.Loop.RunUntilQuiet(150);
+                phone.Loop.RunUntilQuiet(50);
             }
         }
 
