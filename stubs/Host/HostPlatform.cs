@@ -49,19 +49,37 @@ namespace MobileTime_vNext.StandIn
             return true;
         }
 
-        /// <summary>Runs work until none has come for quietMs and no request of the app's is on the network.</summary>
+        /// <summary>
+        /// Runs work until none has come for quietMs, nothing the app waits for is under way and no
+        /// background work of the app's waits in the thread pool to start.
+        /// </summary>
         public void RunUntilQuiet(int quietMs = 100)
         {
-            while (RunOne(quietMs) || Requests.InFlight > 0) { }
+            while (RunOne(quietMs) || Pending.Any || ThreadPool.PendingWorkItemCount > 0) { }
         }
     }
 
-    /// <summary>Counts the HTTP requests under way, from the events that HttpClient reports.</summary>
-    class Requests : IObserver<DiagnosticListener>, IObserver<KeyValuePair<string, object>>
+    /// <summary>
+    /// Work under way off the UI thread that the app will come back with: its HTTP requests (from the
+    /// events HttpClient reports) and pictures the screen loads.
+    /// </summary>
+    public class Pending : IObserver<DiagnosticListener>, IObserver<KeyValuePair<string, object>>
     {
-        static int inFlight;
-        public static int InFlight => inFlight;
-        static Requests() => DiagnosticListener.AllListeners.Subscribe(new Requests());
+        static int count;
+        static long lastEnd;
+        static Pending() => DiagnosticListener.AllListeners.Subscribe(new Pending());
+
+        public static void Watch() { }
+        public static void Begin() => Interlocked.Increment(ref count);
+
+        public static void End()
+        {
+            Interlocked.Exchange(ref lastEnd, Environment.TickCount64);
+            Interlocked.Decrement(ref count);
+        }
+
+        /// <summary>True while work is under way, or ended so lately that the app may not have come back with it yet.</summary>
+        public static bool Any => count > 0 || Environment.TickCount64 - Interlocked.Read(ref lastEnd) < 300;
 
         public void OnNext(DiagnosticListener listener)
         {
@@ -71,8 +89,8 @@ namespace MobileTime_vNext.StandIn
 
         public void OnNext(KeyValuePair<string, object> e)
         {
-            if (e.Key == "System.Net.Http.HttpRequestOut.Start") Interlocked.Increment(ref inFlight);
-            else if (e.Key == "System.Net.Http.HttpRequestOut.Stop") Interlocked.Decrement(ref inFlight);
+            if (e.Key == "System.Net.Http.HttpRequestOut.Start") Begin();
+            else if (e.Key == "System.Net.Http.HttpRequestOut.Stop") End();
         }
 
         public void OnCompleted() { }

@@ -42,6 +42,7 @@ namespace MobileTime_vNext.StandIn
         {
             Settings = settings;
             NetworkProxy ??= HttpClient.DefaultProxy;
+            Pending.Watch();
             Loop.Attach();
             Platform = new HostPlatformServices(Loop);
             Screen = new Screen(this);

@@ -167,10 +167,12 @@ namespace MobileTime_vNext.StandIn
                 if (!images.ContainsKey(stream))
                 {
                     images[stream] = "(loading)";
+                    Pending.Begin();
                     ((IStreamImageSource)stream).GetStreamAsync().ContinueWith(t => phone.Loop.Invoke(() =>
                     {
                         using var loaded = t.IsCompletedSuccessfully ? t.Result : null;
                         images[stream] = loaded == null ? "(no image)" : "picture of " + loaded.Length + " bytes";
+                        Pending.End();
                     }));
                 }
                 return images[stream];

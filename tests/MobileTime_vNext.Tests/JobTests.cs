@@ -42,7 +42,7 @@ namespace MobileTime_vNext.Tests
             Assert.DoesNotContain("Boiler service", run.Do("type " + run.N("Search:") + " roof"));
             run.Do("select " + run.N("Roof repair"));
             run.Do("toggle " + run.N("Switch: off"));
-            var home = run.Tap("Save");
+            run.Tap("Save");
 
             Assert.Contains("You are currently punched into (Job " + RoofRepair(run) + ") for Acme Corp since", run.WaitFor("You are currently punched into"));
             var entry = run.State.TaskEntries.Single(e => e.UserName == "jdoe" && e.EndTime == null);
@@ -78,7 +78,7 @@ namespace MobileTime_vNext.Tests
             run.Do("type " + run.NAfter("Lunch Time") + " 30");
             run.Do("type " + run.NAfter("work performed") + " Patched the ridge");
             run.Do("type " + (run.N("ImageButton") + 1) + " 12 shingles");
-            var home = run.Tap("Save");
+            run.Tap("Save");
 
             Assert.Contains("You are not currently punched into a job", run.WaitFor("You are not currently punched into a job"));
             Assert.Equal(DateTime.Today.AddHours(11.5), entry.EndTime);
@@ -94,7 +94,7 @@ namespace MobileTime_vNext.Tests
             var entry = InRoofRepair(run);
             run.Tap("ic_cast_connected_white_3x.png");
 
-            var list = run.Tap("ImageButton");
+            run.Tap("ImageButton");
             Assert.Contains("20 shingles, roofing nails | jdoe", run.WaitFor("roofing nails"));
             Assert.Contains("Tar paper roll | asmith", run.Shown);
             run.Locked(() => entry.Materials = "Ridge cap");
