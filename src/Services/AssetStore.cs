@@ -54,7 +54,7 @@ namespace MobileTime_vNext.Services
             }
             catch (Exception ex)
             {
-                ActivityLogger.WriteError("High", Logger, System.Reflection.MethodInfo.GetCurrentMethod().Name, ex.Message);
+                ActivityLogger.WriteError("High", Logger, nameof(ReturnAssets), ex.Message);
             }
             return Assets;
         }
@@ -92,7 +92,7 @@ namespace MobileTime_vNext.Services
             }
             catch (Exception ex)
             {
-                ActivityLogger.WriteError("High", Logger, System.Reflection.MethodInfo.GetCurrentMethod().Name, ex.Message);
+                ActivityLogger.WriteError("High", Logger, nameof(ReturnAssetTypes), ex.Message);
             }
             return AssetTypes;
         }
@@ -121,7 +121,7 @@ namespace MobileTime_vNext.Services
             }
             catch (Exception ex)
             {
-                ActivityLogger.WriteError("High", Logger, System.Reflection.MethodInfo.GetCurrentMethod().Name, ex.Message);
+                ActivityLogger.WriteError("High", Logger, nameof(UpdateAssetLocation), ex.Message);
             }
             return returnValue;
         }

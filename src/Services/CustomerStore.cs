@@ -42,7 +42,7 @@ namespace MobileTime_vNext.Services
             }
             catch (Exception ex)
             {
-                ActivityLogger.WriteError("High", Logger, System.Reflection.MethodInfo.GetCurrentMethod().Name, ex.Message);
+                ActivityLogger.WriteError("High", Logger, nameof(GetCustomersAsync), ex.Message);
             }
             return Customers;
         }

@@ -38,7 +38,7 @@ namespace MobileTime_vNext.Services
             }
             catch (Exception ex)
             {
-                ActivityLogger.WriteError("High", Logger, System.Reflection.MethodInfo.GetCurrentMethod().Name, ex.Message);
+                ActivityLogger.WriteError("High", Logger, nameof(GetJobsAsync), ex.Message);
             }
             return Jobs;
         }
@@ -57,7 +57,7 @@ namespace MobileTime_vNext.Services
             }
             catch (Exception ex)
             {
-                ActivityLogger.WriteError("High", Logger, System.Reflection.MethodInfo.GetCurrentMethod().Name, ex.Message);
+                ActivityLogger.WriteError("High", Logger, nameof(CreateLocationAsync), ex.Message);
             }
             return returnValue;
         }

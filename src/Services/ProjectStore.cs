@@ -20,7 +20,7 @@ namespace MobileTime_vNext.Services
             }
             catch (Exception ex)
             {
-                ActivityLogger.WriteError("High", Logger, System.Reflection.MethodInfo.GetCurrentMethod().Name, ex.Message);
+                ActivityLogger.WriteError("High", Logger, nameof(CreateProjectAsync), ex.Message);
             }
             return returnValue;
         }

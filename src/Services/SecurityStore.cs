@@ -32,7 +32,7 @@ namespace MobileTime_vNext.Services
             }
             catch (Exception ex)
             {
-                ActivityLogger.WriteError("High", Logger, System.Reflection.MethodInfo.GetCurrentMethod().Name, ex.Message);
+                ActivityLogger.WriteError("High", Logger, nameof(GetTokenAsync), ex.Message);
             }
             return returnValue;
         }
@@ -50,7 +50,7 @@ namespace MobileTime_vNext.Services
             }
             catch (Exception ex)
             {
-                ActivityLogger.WriteError("High", Logger, System.Reflection.MethodInfo.GetCurrentMethod().Name, ex.Message);
+                ActivityLogger.WriteError("High", Logger, nameof(GetPunchinTimeResultAsync), ex.Message);
             }
             return returnValue;
         }
