@@ -34,7 +34,7 @@ namespace MobileTime_vNext
         public static string OLDSERVERPATH = "https://www.legacy-services.example/WebServices/legacy/dbfunctionsv2.asmx/";
         public static string VNEXTSERVERPATH = "https://vnext-services.vendor.example/";
         public static string VNEXTSTSSERVERPATH = "https://sts.vendor.example";
-        public static string WHENTOCHATSERVERPATH = "http://www.chat-services.example/webservices/legacy/ServicesV1.asmx/";
+        public static string WHENTOCHATSERVERPATH = "https://www.chat-services.example/webservices/legacy/ServicesV1.asmx/";
 
         public static string APPGUID = "YOUR-APP-GUID";
         public static string APPNAME = "MobileTime";
@@ -48,8 +48,8 @@ namespace MobileTime_vNext
 
         /// <summary>
         /// Status sync timer shared by StartSyncTimer and the connectivity handler. It is disposed
-        /// when the device goes offline and replaced with a new instance when it reconnects, so the
-        /// field holds whichever timer was created last.
+        /// when the device goes offline and disposed and replaced with a new instance when it
+        /// reconnects, so the field holds the one running timer.
         /// </summary>
         public static System.Threading.Timer t;
         public static string UID;
@@ -99,7 +99,7 @@ namespace MobileTime_vNext
         public static int AppSource
         {
             get => _AppSource;
-            set => _AppSource = 3;
+            set => _AppSource = value;
         }
 
     /// <summary>
@@ -286,8 +286,8 @@ namespace MobileTime_vNext
 
         /// <summary>
         /// Runs on every connectivity change. Going offline disposes the current timer and sets
-        /// status to Offline. Coming back sets Available and creates a fresh timer with the same
-        /// 10-second due time and period. In both cases UpdateCurrentStatus pushes the new status to
+        /// status to Offline. Coming back disposes it too, sets Available and creates a fresh timer
+        /// with the same 10-second due time and period. In both cases UpdateCurrentStatus pushes the new status to
         /// the Home tab's DashboardViewModel.
         /// </summary>
         void Current_ConnectivityChanged(object sender, ConnectivityChangedEventArgs e)
@@ -300,6 +300,8 @@ namespace MobileTime_vNext
             }
             else
             {
+                if (t != null)
+                    t.Dispose();
                 CurrentStatus = (int)Status.Available;
                 var checker = new StatusChecker(10);
                 var autoEvent = new AutoResetEvent(true);
@@ -329,10 +331,8 @@ namespace MobileTime_vNext
         /// <summary>
         /// Returns true only when location permission is already granted and the secure store holds
         /// at least one entry under APPNAME. Any missing key leaves token, username or location
-        /// null. Exceptions are caught, and the flag returns whatever value it had at that point.
-        /// For example, a verbose value that Convert.ToBoolean cannot parse throws before
-        /// IsAuthenticated is set, so the result is false. A failure in GetAuthHeader comes after
-        /// it, so the result is true with AuthToken and UserName already filled.
+        /// null. Any exception, such as a verbose value that Convert.ToBoolean cannot parse or a
+        /// failure in GetAuthHeader, is logged and makes the result false.
         /// </summary>
         async Task<bool> GetStoredCredentials()
         {
@@ -389,8 +389,10 @@ namespace MobileTime_vNext
                         IsAuthenticated = false;
                 }
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                await DependencyService.Get<ILoggingStore>().WriteErrorAsync("High", Logger, "GetStoredCredentials", ex.Message);
+                IsAuthenticated = false;
             }
             return IsAuthenticated;
         }

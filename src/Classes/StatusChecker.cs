@@ -4,7 +4,7 @@
  * raises static events so pages can refresh. UserStatusUpdated fires only when work status or task
  * changed, while the punched-in-since and weekly-hours events fire after every successful fetch.
  * CheckStatus has the shape of a timer callback: it starts one sync and signals the AutoResetEvent
- * passed as state when the invoke count equals the maximum.
+ * passed as state each time the invoke count reaches the maximum.
  */
 using System;
 using System.Threading;
@@ -27,7 +27,7 @@ namespace MobileTime_vNext.Classes
         public static event EventHandler WeeklyHoursWorkedChanged;
 
         /// <summary>
-        /// invokeCount starts at zero and is set back to zero when it equals maxCount.
+        /// invokeCount counts the calls from zero and is set back to zero when it reaches maxCount.
         /// </summary>
         private Int32 invokeCount;
         private Int32 maxCount;
@@ -47,7 +47,7 @@ namespace MobileTime_vNext.Classes
             // count check below runs before the sync finishes.
             SyncCurrentStatus();
 
-            if (invokeCount == maxCount)
+            if (++invokeCount == maxCount)
             {
                 invokeCount = 0;
                 autoEvent.Set();

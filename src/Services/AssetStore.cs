@@ -22,7 +22,7 @@ namespace MobileTime_vNext.Services
                 using (HttpClient client = new HttpClient())
                 {
                     client.BaseAddress = new Uri(App.OLDSERVERPATH + "/");
-                    using (HttpResponseMessage response = await client.GetAsync("ReturnAssets?PWDToken=" + PWDToken + "&AssetType=" + AssetType))
+                    using (HttpResponseMessage response = await client.GetAsync("ReturnAssets?PWDToken=" + PWDToken + "&AssetType=" + Uri.EscapeDataString(AssetType ?? "")))
                     {
                         DataSet ds = new DataSet();
                         var returnValuesXml = await response.Content.ReadAsStringAsync();

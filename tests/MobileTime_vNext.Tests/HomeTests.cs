@@ -2,6 +2,7 @@
  * The Home tab: J4 status sync, J5 connectivity, J6 position, J7 time clock, J16 chat
  * availability, J18 write log; and the dashboard's status branches.
  */
+using MobileTime_vNext.Classes;
 using MobileTime_vNext.Models;
 using MobileTime_vNext.StandIn;
 using MobileTime_vNext.Views;
@@ -27,6 +28,13 @@ namespace MobileTime_vNext.Tests
             Assert.Contains("Button: ic_timer_off_white_3x.png Green", shown);
             Assert.Contains("Button: ic_cast_white_3x.png Red", shown);
             Assert.Contains("You are not currently punched into a job", shown);
+
+            var checker = new StatusChecker(2);
+            var reached = new AutoResetEvent(false);
+            checker.CheckStatus(reached);
+            Assert.False(reached.WaitOne(0));
+            checker.CheckStatus(reached);
+            Assert.True(reached.WaitOne(0));
         }
 
         [Fact]
