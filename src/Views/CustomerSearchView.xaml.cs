@@ -23,10 +23,10 @@ namespace MobileTime_vNext.Views
         #endregion
 
         #region overiding methods
-        protected override void OnAppearing()
+        protected override async void OnAppearing()
         {
             base.OnAppearing();
-            Task.Delay(100);
+            await Task.Delay(100);
             Device.BeginInvokeOnMainThread(async () =>
             {
                 CustomerSearchText.Focus();

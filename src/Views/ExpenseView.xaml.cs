@@ -96,7 +96,7 @@ namespace MobileTime_vNext.Views
             }
             else
             {
-                ViewModel.Amount = Convert.ToDouble(this.Amount.Text);
+                ViewModel.Amount = double.TryParse(this.Amount.Text, out var amount) ? amount : (double?)null;
             }
         }
 
@@ -108,7 +108,7 @@ namespace MobileTime_vNext.Views
             }
             else
             {
-                ViewModel.Gallons = Convert.ToDouble(this.Gallons.Text);
+                ViewModel.Gallons = double.TryParse(this.Gallons.Text, out var gallons) ? gallons : (double?)null;
             }
         }
 
@@ -135,7 +135,7 @@ namespace MobileTime_vNext.Views
             }
             else
             {
-                ViewModel.EndMiles = Convert.ToInt32(this.txtEndMiles.Text);
+                ViewModel.EndMiles = int.TryParse(this.txtEndMiles.Text, out var endMiles) ? endMiles : (int?)null;
             }
         }
 

@@ -23,11 +23,11 @@ namespace MobileTime_vNext.Views
 
         #region Overridden Methods
 
-        protected override void OnAppearing()
+        protected override async void OnAppearing()
         {
             base.OnAppearing();
 
-            Task.Delay(TimeSpan.FromMilliseconds(100));
+            await Task.Delay(TimeSpan.FromMilliseconds(100));
             Device.BeginInvokeOnMainThread(async () =>
             {
                 SearchText.Focus();

@@ -16,10 +16,10 @@ namespace MobileTime_vNext.Views
             
         }
 
-        protected override void OnAppearing()
+        protected override async void OnAppearing()
         {
             base.OnAppearing();
-            System.Threading.Tasks.Task.Delay(100);
+            await System.Threading.Tasks.Task.Delay(100);
             Device.BeginInvokeOnMainThread(() => SearchText.Focus());
         }
 

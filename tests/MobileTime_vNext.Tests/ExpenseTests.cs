@@ -19,6 +19,7 @@ namespace MobileTime_vNext.Tests
 
             Assert.Contains("ALERT Expense: End Miles is required on Gas Expense", run.Tap("Save"));
             run.Do("answer ok");
+            Assert.DoesNotContain("correct format", run.Do("type " + run.NAfter("last 3 digits") + " 950.5"));
             run.Do("type " + run.NAfter("last 3 digits") + " 950");
             Assert.Contains("ALERT Expense: Image is a required field", run.Tap("Save"));
             run.Do("answer ok");
@@ -27,6 +28,7 @@ namespace MobileTime_vNext.Tests
             run.Do("select " + run.N("Framing"));
             run.Do("tap " + (run.NAfter("Vendor:") + 1));
             run.Do("select " + run.N("Quick Fuel"));
+            Assert.DoesNotContain("correct format", run.Do("type " + run.NAfter("Amount:") + " ."));
             run.Do("type " + run.NAfter("Amount:") + " 45.2");
             run.Do("type " + run.NAfter("Receipt #:") + " R-7781");
             run.Do("type " + run.NAfter("Gallons:") + " 12.5");
