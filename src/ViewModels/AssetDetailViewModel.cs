@@ -147,6 +147,7 @@ namespace MobileTime_vNext.ViewModels
             {
                 IsLoading = false;
                 await ActivityLogger.WriteErrorAsync("High", Logger, "SaveAsset", e.Message);
+                await _pageService.DisplayAlert("Asset", "Save failed", "OK");
             }
 
         }

@@ -37,7 +37,7 @@ namespace MobileTime_vNext.ViewModels
             CommandLoadAssetsByType = new Command(async () => { await LoadAssetsByType(); });
             CommandRefreshAssetsByType = new Command(async () => { await LoadAssetsByType(); });
 
-            var task2 = Task.Run(async () => { await LoadAssetTypes(); });
+            Device.BeginInvokeOnMainThread(async () => { await LoadAssetTypes(); });
         }
 
         private async Task LoadAssetTypes()

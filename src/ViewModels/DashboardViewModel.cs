@@ -55,7 +55,7 @@ namespace MobileTime_vNext.ViewModels
             StatusChecker.SyncCurrentStatus();
 
 
-            Task.Run(async () => { return await CheckLocationPermission(); });
+            Device.BeginInvokeOnMainThread(async () => { await CheckLocationPermission(); });
 
         }
 
@@ -379,6 +379,7 @@ namespace MobileTime_vNext.ViewModels
                 {
                     IsCallStatusEnabled = true;
                     CallStatusButtonColor = PunchStatusColor[(App.LogedInContact.Status == MobileTime_vNext.Models.Status.Available.ToString()) ? 1 : 0];
+                    CallStatusIcon = IconCallStatus[(App.LogedInContact.Status == MobileTime_vNext.Models.Status.Available.ToString()) ? 1 : 0];
                     if (App.LogedInContact.Status == MobileTime_vNext.Models.Status.Available.ToString())
                     {
                         CallStatusText = "I'm available to chat";
@@ -444,7 +445,7 @@ namespace MobileTime_vNext.ViewModels
 
                 long _result = -1;
                 //prompt with a confimation to punch in/out
-                if (await _pageService.DisplayAlert("Time Clock", string.Format("This will punch you {0}, Continue?", (CurrentStatus.Equals(1)) ? "Out" : "In"), "Yes", "No"))
+                if (await _pageService.DisplayAlert("Time Clock", string.Format("This will punch you {0}, Continue?", (CurrentStatus.Equals(1) || CurrentStatus.Equals(2)) ? "Out" : "In"), "Yes", "No"))
                 {
 
                     IsLoading = true;
@@ -454,6 +455,7 @@ namespace MobileTime_vNext.ViewModels
                     switch (CurrentStatus)
                     {
                         case 1:
+                        case 2:
                             {
 
                                 _result = await ClockStore.PunchOutTimeAsync(App.AuthToken, DateTime.Now, App.AppSource.ToString(), "", "", "", "");
@@ -473,6 +475,7 @@ namespace MobileTime_vNext.ViewModels
                                 //make user available
                                 App.LogedInContact.Status = MobileTime_vNext.Models.Status.Available.ToString();
                                 await WhenToChatStore.UpdateSubscriber(App.LogedInContact);
+                                CallStatusText = "I'm available to chat";
                                 CallStatusIcon = new FileImageSource();
                                 CallStatusIcon = IconCallStatus[(App.LogedInContact.Status == MobileTime_vNext.Models.Status.Available.ToString()) ? 1 : 0];
                                 CallStatusButtonColor = PunchStatusColor[(App.LogedInContact.Status == MobileTime_vNext.Models.Status.Available.ToString()) ? 1 : 0];
@@ -535,11 +538,11 @@ namespace MobileTime_vNext.ViewModels
 
                 CurrentStatus = Convert.ToInt32(App.CurrentStatus);
                 MileageLog = "Log Mileage, click the icon to log vehicle mileage";
-                CurrentStatusButtonColor = this.PunchStatusColor[(CurrentStatus.Equals(1)) ? 1 : 0];
+                CurrentStatusButtonColor = this.PunchStatusColor[(CurrentStatus.Equals(1) || CurrentStatus.Equals(2)) ? 1 : 0];
                 JobStatusButtonColor = this.PunchStatusColor[(App.TaskID < 0) ? 0 : 1];
 
                 StatusLogo = new FileImageSource();
-                StatusLogo = IconStatus[(CurrentStatus.Equals(1)) ? 1 : 0];
+                StatusLogo = IconStatus[(CurrentStatus.Equals(1) || CurrentStatus.Equals(2)) ? 1 : 0];
                 JobStatusIcon = new FileImageSource();
                 JobStatusIcon = IconJobStatus[(App.TaskID < 0) ? 0 : 1];
 

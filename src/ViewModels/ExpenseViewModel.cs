@@ -227,16 +227,12 @@ namespace MobileTime_vNext.ViewModels
             if (file == null)
                 return;
 
-            ImageSource = ImageSource.FromStream(() =>
-            {
-                var stream = file.GetStream();
-                var ms = new MemoryStream();
-                stream.CopyTo(ms);
-                imageData = ms.ToArray();
-                file.Dispose();
-                stream.Position = 0;
-                return stream;
-            });
+            var stream = file.GetStream();
+            var ms = new MemoryStream();
+            stream.CopyTo(ms);
+            var data = imageData = ms.ToArray();
+            file.Dispose();
+            ImageSource = ImageSource.FromStream(() => new MemoryStream(data));
         }
         private async Task PickPhotoClick()
         {
@@ -253,16 +249,12 @@ namespace MobileTime_vNext.ViewModels
             if (file == null)
                 return;
 
-            ImageSource = ImageSource.FromStream(() =>
-            {
-                var stream = file.GetStream();
-                var ms = new MemoryStream();
-                stream.CopyTo(ms);
-                imageData = ms.ToArray();
-                file.Dispose();
-                stream.Position = 0;
-                return stream;
-            });
+            var stream = file.GetStream();
+            var ms = new MemoryStream();
+            stream.CopyTo(ms);
+            var data = imageData = ms.ToArray();
+            file.Dispose();
+            ImageSource = ImageSource.FromStream(() => new MemoryStream(data));
         }
         private async Task ShowVendorSearch()
         {
@@ -341,6 +333,11 @@ namespace MobileTime_vNext.ViewModels
                             await _pageService.DisplayAlert("Expense", "Expense Upload Failed, please try again", "OK");
                         }
                     }
+                    else
+                    {
+                        IsLoading = false;
+                        await _pageService.DisplayAlert("Expense", "Expense Save Failed, please try again", "OK");
+                    }
                 }
                 else
                 {
@@ -351,7 +348,9 @@ namespace MobileTime_vNext.ViewModels
             }
             catch (Exception exc)
             {
+                IsLoading = false;
                 await ActivityLogger.WriteErrorAsync("High", Logger, "SaveJob", exc.Message);
+                await _pageService.DisplayAlert("Expense", "Expense Save Failed, please try again", "OK");
             }
         }
 

@@ -276,8 +276,17 @@ namespace MobileTime_vNext.ViewModels
                             else
                             {
                                 await _PageService.DisplayAlert("Job", "Job selection is required", "OK");
-                                
+                                IsLoading = false;
+                                AreButtonsEnabled = true;
+                                return;
                             }
+                        }
+                        else
+                        {
+                            await _PageService.DisplayAlert("Job", "Customer selection is required", "OK");
+                            IsLoading = false;
+                            AreButtonsEnabled = true;
+                            return;
                         }
                     }
                     else
@@ -313,7 +322,7 @@ namespace MobileTime_vNext.ViewModels
                         await ActivityLogger.WriteTraceAsync("Low", Logger, "SaveJob EditTask; result:" + _result.ToString());
                     }
 
-                    if (UserTaskChange != null)
+                    if (_result > 0 && UserTaskChange != null)
                     {
                         UserTaskChange(this, new EventArgs());
                     }
@@ -349,7 +358,9 @@ namespace MobileTime_vNext.ViewModels
             catch (Exception exc)
             {
                 IsLoading = false;
+                AreButtonsEnabled = true;
                 await ActivityLogger.WriteErrorAsync("High", Logger, "SaveJob", exc.Message);
+                await _PageService.DisplayAlert("Job", "Job action failed", "OK");
             }
             
         }

@@ -99,6 +99,12 @@ namespace MobileTime_vNext.ViewModels
 
                         IsLoading = false;
 
+                        if (iResult <= 0)
+                        {
+                            await _PageService.DisplayAlert("Create Job", "Unable to create the job!", "OK");
+                            return;
+                        }
+
                         if (JobListViewSaved == null)
                             return;
 
@@ -117,10 +123,12 @@ namespace MobileTime_vNext.ViewModels
             }
             catch (Exception ex)
             {
+                IsLoading = false;
                 await ActivityLogger.WriteErrorAsync("High",
                                         Logger,
                                         "UserStatusChange",
                                         ex.Message);
+                await _PageService.DisplayAlert("Create Job", "Unable to create the job!", "OK");
             }
 
         }

@@ -138,7 +138,7 @@ namespace MobileTime_vNext.ViewModels
 
                     _pageService.PopAsync();
 
-                    Task.Run(async () => { await LoadJobs(""); });
+                    Device.BeginInvokeOnMainThread(async () => { await LoadJobs(""); });
                 };
 
                 await _pageService.PushAsync(jobListViewDetail);
@@ -163,7 +163,7 @@ namespace MobileTime_vNext.ViewModels
 
                 _pageService.PopAsync();
 
-                Task.Run(async () => { await LoadJobs(""); });
+                Device.BeginInvokeOnMainThread(async () => { await LoadJobs(""); });
             };
             
             await _pageService.PushAsync(customerSearchView);

@@ -64,9 +64,9 @@ namespace MobileTime_vNext.ViewModels
                         App.VerboseLogging = false;
                         App.USERLOCATION = User.IxLocation;
 
-                        data.Add("token", authToken);
-                        data.Add("username", User.UserName);
-                        data.Add("IxLocation", User.IxLocation);
+                        data["token"] = authToken;
+                        data["username"] = User.UserName;
+                        data["IxLocation"] = User.IxLocation;
 
                         SecurityStore.SaveCredentials(User.UserName, App.APPNAME, data);
 

@@ -74,7 +74,7 @@ namespace MobileTime_vNext.ViewModels
                 });
 
             TaskSearchDate = DateTime.Now;
-            Task.Run( async () =>
+            Device.BeginInvokeOnMainThread( async () =>
             { 
                 await SearchTask( DateTime.Now );
             });

@@ -332,7 +332,7 @@ namespace MobileTime_vNext.ViewModels
                 // store user preferred vehicle in security store
                 IDictionary<string,string > creds = new Dictionary<string, string>();
                 creds = SecurityStore.GetCredentials("configprovider");
-                if( creds.Count() > 0 )
+                if( creds.ContainsKey("Vehicle") )
                 {
                     string cachedVehicleID = "";
                     creds.TryGetValue("Vehicle", out cachedVehicleID);
@@ -500,6 +500,7 @@ namespace MobileTime_vNext.ViewModels
             catch(Exception innerEx)
             {
                 await ActivityLogger.WriteErrorAsync( "High", Logger, "Save", innerEx.Message);
+                await _pageService.DisplayAlert("Millage", "Please check entered values", "OK");
             }
             finally
             {

@@ -59,7 +59,7 @@ namespace MobileTime_vNext.ViewModels
                 {
                     Int32 _result = -1;
                     {
-                        await VendorStore.CreateVendor(App.AuthToken, VendorName, UseCurrentPosition ? App.CurrentPosition.Longitude : 0, UseCurrentPosition ? App.CurrentPosition.Latitude : 0);
+                        _result = (Int32)await VendorStore.CreateVendor(App.AuthToken, VendorName, UseCurrentPosition ? App.CurrentPosition.Longitude : 0, UseCurrentPosition ? App.CurrentPosition.Latitude : 0);
                        
                         if( App.VerboseLogging )
                         {

@@ -83,7 +83,7 @@ namespace MobileTime_vNext.ViewModels
                     await RefreshVendor( filter );
                 });
 
-            Task.Run( async () => 
+            Device.BeginInvokeOnMainThread( async () => 
             {
                 await LoadVendors("", 0, 0 );
             });           

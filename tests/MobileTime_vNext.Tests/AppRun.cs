@@ -83,6 +83,15 @@ namespace MobileTime_vNext.Tests
 
         public string Tap(string text) => Do("tap " + N(text));
 
+        /// <summary>Whether the model, made just before, raises its first change of the property on the phone's UI thread.</summary>
+        public bool RaisedOnUiThread(System.ComponentModel.INotifyPropertyChanged model, string property)
+        {
+            bool? onUi = null;
+            model.PropertyChanged += (sender, e) => { if (e.PropertyName == property) onUi ??= Thread.CurrentThread == Phone.Loop.Thread; };
+            Until(() => onUi != null);
+            return onUi == true;
+        }
+
         public void Dispose()
         {
             Phone.Dispose();

@@ -1,6 +1,7 @@
 /*
  * The Asset tab: J21 asset types and assets, J22 moving an asset.
  */
+using MobileTime_vNext.ViewModels;
 using Xunit;
 
 namespace MobileTime_vNext.Tests
@@ -24,6 +25,7 @@ namespace MobileTime_vNext.Tests
             run.Locked(() => { run.State.AssetTypes.Add("Scaffold"); return 0; });
             run.Do("tab Home");
             Assert.Contains("of: Generator, Ladder, Scaffold", run.Do("tab Asset"));
+            Assert.True(run.RaisedOnUiThread(new AssetViewModel(new PageService()), "AssetTypes"));
         }
 
         [Fact]

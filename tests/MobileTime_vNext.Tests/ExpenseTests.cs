@@ -55,6 +55,9 @@ namespace MobileTime_vNext.Tests
 
             Assert.Contains("ALERT Expense: Expense Upload Failed, please try again", run.Tap("Save"));
             Assert.Empty(run.State.Expenses);
+            run.Do("answer ok");
+            run.Locked(() => { run.State.Tokens.Clear(); return 0; });
+            Assert.Contains("ALERT Expense: Expense Save Failed, please try again", run.Tap("Save"));
         }
 
         [Fact]

@@ -47,6 +47,9 @@ namespace MobileTime_vNext.Tests
             App.CurrentStatus = 2;
             home.ViewModel.UpdateCurrentStatus();
             Assert.StartsWith("Punched in since", home.ViewModel.CurrentStatusText);
+            run.WaitFor("ic_timer_off_white_3x.png");
+            Assert.Contains("ALERT Time Clock: This will punch you Out, Continue?", run.Tap("ic_timer_off_white_3x.png"));
+            run.Do("answer no");
 
             App.CurrentStatus = (int)Status.Unavailable;
             home.ViewModel.UpdateCurrentStatus();

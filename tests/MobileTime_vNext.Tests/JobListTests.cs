@@ -42,6 +42,10 @@ namespace MobileTime_vNext.Tests
             Assert.Contains("ALERT Create Job: Job title is required!", run.Tap("Save"));
             run.Do("answer ok");
             run.Do("type " + run.NAfter("Job Title:") + " Gutter cleaning");
+            run.Do("network off");
+            Assert.Contains("ALERT Create Job: Unable to create the job!", run.Tap("Save"));
+            run.Do("answer ok");
+            run.Do("network on");
             run.Tap("Save");
 
             Assert.Contains("Gutter cleaning", run.WaitFor("Gutter cleaning"));

@@ -3,6 +3,7 @@
  * expense, J12 task search, J13 edit and J14 delete a task; and the alerts they rest on.
  */
 using MobileTime_vNext.StandIn;
+using MobileTime_vNext.ViewModels;
 using MobileTime_vNext.Views;
 using Xamarin.Forms;
 using Xunit;
@@ -154,6 +155,7 @@ namespace MobileTime_vNext.Tests
             var yesterday = run.Do("date " + run.N("Date:") + " " + DateTime.Today.AddDays(-1).ToString("M/d/yyyy", System.Globalization.CultureInfo.InvariantCulture));
             Assert.Contains("Roof repair | Start: | 8:00:00 AM | End: | 12:00:00 PM   {Edit, Delete}", yesterday);
             Assert.DoesNotContain("Sealed flashing", yesterday);
+            Assert.True(run.RaisedOnUiThread(new TaskSearchViewModel(null, new PageService()), "Tasks"));
         }
 
         [Fact]
