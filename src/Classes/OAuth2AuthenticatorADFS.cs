@@ -56,21 +56,21 @@ IDictionary<string, string> query,
 IDictionary<string, string> fragment)
         {
 
-            string TaxyeDee;
+            string encryptedToken;
             // TryGetValue leaves the variable null when the query has no access_token, and that
             // skips decryption.
-            query.TryGetValue("access_token", out TaxyeDee);
+            query.TryGetValue("access_token", out encryptedToken);
 
-            if (TaxyeDee != null)
+            if (encryptedToken != null)
             {
-                string trimmedToken = HttpUtility.HtmlDecode(TaxyeDee);
+                string base64Token = HttpUtility.HtmlDecode(encryptedToken);
                 //decrypt string here
 
                 var RSACert = SecurityTokenService.GetCertificate("evrafen.com.pfx");
                 // The token must be Base64: Convert.FromBase64String throws a FormatException on
                 // anything else. SecurityTokenService then decrypts the bytes with the
                 // certificate.
-                byte[] bytes = SecurityTokenService.DecryptDataOaepSha1(RSACert, Convert.FromBase64String(trimmedToken));
+                byte[] bytes = SecurityTokenService.DecryptDataOaepSha1(RSACert, Convert.FromBase64String(base64Token));
                 // Encoding.Default turns the decrypted bytes back into the token string.
                 string decrypted = System.Text.Encoding.Default.GetString(bytes);
 

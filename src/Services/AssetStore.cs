@@ -30,9 +30,9 @@ namespace MobileTime_vNext.Services
                         ds.ReadXml(returnValuesStringReader, XmlReadMode.Auto);
 
 
-                        foreach (DataTable dtRavap in ds.Tables)
+                        foreach (DataTable table in ds.Tables)
                         {
-                            foreach (DataRow dr in dtRavap.Rows)
+                            foreach (DataRow dr in table.Rows)
                             {
 
                                 Asset asset = new Asset();
@@ -75,9 +75,9 @@ namespace MobileTime_vNext.Services
                         ds.ReadXml(returnValuesStringReader, XmlReadMode.Auto);
 
 
-                        foreach (DataTable dtRavap in ds.Tables)
+                        foreach (DataTable table in ds.Tables)
                         {
-                            foreach (DataRow dr in dtRavap.Rows)
+                            foreach (DataRow dr in table.Rows)
                             {
 
                                 AssetType Type = new AssetType();

@@ -17,7 +17,7 @@ namespace MobileTime_vNext.ViewModels
         public DashboardViewModel(IPageService pageService)
         {
             _pageService = pageService;
-            StatusChecker.UserStatusUpdated += MainPageViewModel_UserStatusUpdated;
+            StatusChecker.UserStatusUpdated += StatusChecker_UserStatusUpdated;
             StatusChecker.PunchedInSinceChanged += StatusChecker_PunchedInSinceChanged;
             StatusChecker.ContactRefreshed += StatusChecker_ContactRefreshed; ;
             
@@ -512,7 +512,7 @@ namespace MobileTime_vNext.ViewModels
 
 
 
-        private void MainPageViewModel_UserStatusUpdated(object sender, EventArgs e)
+        private void StatusChecker_UserStatusUpdated(object sender, EventArgs e)
         {
             UpdateCurrentStatus();
         }

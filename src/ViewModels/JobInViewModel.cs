@@ -295,9 +295,9 @@ namespace MobileTime_vNext.ViewModels
                         var tempJobEnd = endDate.AddTicks(JobEndTime.Ticks);
 
                         DateTime startDate = this.JobStartDate;
-                        var p1 = startDate.ToShortDateString();
-                        var p2 = JobStartTime.ToString();
-                        var SiteJobStart = Convert.ToDateTime(p1 + " " + p2);
+                        var startDateText = startDate.ToShortDateString();
+                        var startTimeText = JobStartTime.ToString();
+                        var SiteJobStart = Convert.ToDateTime(startDateText + " " + startTimeText);
                         //Update existing task
                         _result = await ClockStore.PunchOutTaskAsync(App.AuthToken, "", SiteJobStart, tempJobEnd, JobWorkDone, "", "", "", "", Materials, Lunch);
                         if (App.VerboseLogging)
@@ -312,9 +312,9 @@ namespace MobileTime_vNext.ViewModels
                     var tempJobStart = startDate.AddTicks(JobStartTime.Ticks);
 
                     DateTime endDate = this.JobEndDate;
-                    var p1 = endDate.ToShortDateString();
-                    var p2 = JobEndTime.ToString();
-                    var SiteJobEnd = Convert.ToDateTime(p1 + " " + p2);
+                    var endDateText = endDate.ToShortDateString();
+                    var endTimeText = JobEndTime.ToString();
+                    var SiteJobEnd = Convert.ToDateTime(endDateText + " " + endTimeText);
                     //Update existing task
                     _result = await ClockStore.PunchOutTaskAsync(App.AuthToken, "" + _editTask.ID, tempJobStart, SiteJobEnd, JobWorkDone, "", "", "", "", Materials, Lunch);
                     if (App.VerboseLogging)

@@ -416,8 +416,8 @@ namespace MobileTime_vNext.ViewModels
                             if( !InOverride )
                             {
                                 // convert mileage
-                                int start_decade = Convert.ToInt32(start % 1000);
-                                int difference = (end - start_decade); 
+                                int startLastDigits = Convert.ToInt32(start % 1000);
+                                int difference = (end - startLastDigits); 
                                 if( difference < 0 )
                                     difference += 1000; // account for html millage odometers
                             
@@ -433,10 +433,10 @@ namespace MobileTime_vNext.ViewModels
                             {
                                 if( (total-start) < 100)
                                 {
-                                     var jobCount = await VehicleStore.SaveVehicleMileagev2Async( App.AuthToken, SelectedVehicle.ID, start.ToString(), total.ToString(), SelectedLocation );
+                                     var saved = await VehicleStore.SaveVehicleMileagev2Async( App.AuthToken, SelectedVehicle.ID, start.ToString(), total.ToString(), SelectedLocation );
                                     this.AreButtonsEnabled = true;
 
-                                    if( !jobCount )
+                                    if( !saved )
                                     {
                                         await _pageService.DisplayAlert("Millage", "Mileage submition failed", "OK");
                                         return;
@@ -456,10 +456,10 @@ namespace MobileTime_vNext.ViewModels
                                 {
                                     if( await _pageService.DisplayAlert("Millage", "Millage difference of {" + (total-start).ToString() + "} detected, continue?", "Yes", "No"))
                                     {
-                                        var jobCount = await VehicleStore.SaveVehicleMileagev2Async( App.AuthToken, SelectedVehicle.ID, start.ToString(), total.ToString(), SelectedLocation );
+                                        var saved = await VehicleStore.SaveVehicleMileagev2Async( App.AuthToken, SelectedVehicle.ID, start.ToString(), total.ToString(), SelectedLocation );
                                         this.AreButtonsEnabled = true;
 
-                                        if( !jobCount )
+                                        if( !saved )
                                         {
                                             await _pageService.DisplayAlert("Millage", "Mileage submition failed", "OK");
                                             return;

@@ -51,16 +51,16 @@ namespace MobileTime_vNext.Views
         
         private void EditMenuItem_Clicked(object sender, EventArgs e)
         {
-            UserTask menuItem =  (sender as MenuItem).CommandParameter as UserTask;
-            TaskList.SelectedItem = menuItem;
-            ViewModel.CommandEditTask.Execute(menuItem);
+            UserTask task =  (sender as MenuItem).CommandParameter as UserTask;
+            TaskList.SelectedItem = task;
+            ViewModel.CommandEditTask.Execute(task);
         }
 
         private void DeleteMenuItem_Clicked(object sender, EventArgs e)
         {
-            UserTask menuItem = (sender as MenuItem).CommandParameter as UserTask;
-            TaskList.SelectedItem = menuItem;
-            ViewModel.CommandDeleteTask.Execute(menuItem);
+            UserTask task = (sender as MenuItem).CommandParameter as UserTask;
+            TaskList.SelectedItem = task;
+            ViewModel.CommandDeleteTask.Execute(task);
         }
 
         private void ResetSearchTask_Clicked(object sender, EventArgs e)
