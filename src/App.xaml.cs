@@ -431,9 +431,8 @@ namespace MobileTime_vNext
                 locator.DesiredAccuracy = 50;
                 CurrentPosition = await locator.GetPositionAsync(TimeSpan.FromSeconds(10));
             }
-            catch(Exception ex) 
+            catch(Exception) 
             {
-                var err = ex.Message;
             }
         }
 

@@ -425,7 +425,6 @@ namespace MobileTime_vNext.ViewModels
         {
             TimeSpan PunchedIn = TimeSpan.FromMinutes(App.PunchedInMinutes);
             Int32 weekMinutes = Convert.ToInt32(Math.Round(App.WeeklyHoursWorked * 60));
-            TimeSpan weekspanHours = TimeSpan.FromMinutes(weekMinutes);
 
             int weekHoursWorked = weekMinutes / 60;
             int weekMinutesWorked = weekMinutes % 60;
@@ -536,7 +535,7 @@ namespace MobileTime_vNext.ViewModels
                 IsTaskSearchEnabled = true;
                 IsCallStatusEnabled = true;
 
-                CurrentStatus = Convert.ToInt32(App.CurrentStatus);
+                CurrentStatus = App.CurrentStatus;
                 MileageLog = "Log Mileage, click the icon to log vehicle mileage";
                 CurrentStatusButtonColor = this.PunchStatusColor[(CurrentStatus.Equals(1) || CurrentStatus.Equals(2)) ? 1 : 0];
                 JobStatusButtonColor = this.PunchStatusColor[(App.TaskID < 0) ? 0 : 1];

@@ -386,8 +386,7 @@ namespace MobileTime_vNext.ViewModels
         {
             Device.BeginInvokeOnMainThread(async () =>
             {
-                var bug = ImageSource.FromResource("baseline_money_black_24dp.png");
-                ImageSource = bug;
+                ImageSource = ImageSource.FromResource("baseline_money_black_24dp.png");
                 imageData = null;
                 VendorName = "";
                 ReceiptNumber = "";

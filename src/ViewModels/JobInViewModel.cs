@@ -438,7 +438,7 @@ namespace MobileTime_vNext.ViewModels
             }
             catch (Exception exc)
             {
-                await ActivityLogger.WriteErrorAsync("High", "MobileTime.ModelViews.JobInViewModel", "GetLastTaskTime", exc.Message);
+                await ActivityLogger.WriteErrorAsync("High", Logger, "GetLastTaskTime", exc.Message);
             }
         }
         private async Task ShowJobExpense()

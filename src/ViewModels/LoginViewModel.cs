@@ -129,9 +129,8 @@ namespace MobileTime_vNext.ViewModels
 
                 App.CurrentPosition = await locator.GetPositionAsync(TimeSpan.FromSeconds(10));
             }
-            catch (Exception ex)
+            catch (Exception)
             {
-                string x = ex.Message;
             }
         }
 

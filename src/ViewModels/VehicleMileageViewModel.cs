@@ -330,8 +330,7 @@ namespace MobileTime_vNext.ViewModels
                 }
 
                 // store user preferred vehicle in security store
-                IDictionary<string,string > creds = new Dictionary<string, string>();
-                creds = SecurityStore.GetCredentials("configprovider");
+                IDictionary<string,string > creds = SecurityStore.GetCredentials("configprovider");
                 if( creds.ContainsKey("Vehicle") )
                 {
                     string cachedVehicleID = "";
@@ -416,7 +415,7 @@ namespace MobileTime_vNext.ViewModels
                             if( !InOverride )
                             {
                                 // convert mileage
-                                int startLastDigits = Convert.ToInt32(start % 1000);
+                                int startLastDigits = start % 1000;
                                 int difference = (end - startLastDigits); 
                                 if( difference < 0 )
                                     difference += 1000; // account for html millage odometers
@@ -510,8 +509,7 @@ namespace MobileTime_vNext.ViewModels
 
         public async Task BindForm()
         {
-            IDictionary<string, string> creds = new Dictionary<string, string>();
-            creds = SecurityStore.GetCredentials("configprovider");
+            IDictionary<string, string> creds = SecurityStore.GetCredentials("configprovider");
             string ID = "";
 
             if( creds.Count() > 0 )

@@ -57,17 +57,14 @@ namespace MobileTime_vNext.ViewModels
             {
                 if( !String.IsNullOrEmpty(VendorName ))
                 {
-                    Int32 _result = -1;
-                    {
-                        _result = (Int32)await VendorStore.CreateVendor(App.AuthToken, VendorName, UseCurrentPosition ? App.CurrentPosition.Longitude : 0, UseCurrentPosition ? App.CurrentPosition.Latitude : 0);
+                    long _result = await VendorStore.CreateVendor(App.AuthToken, VendorName, UseCurrentPosition ? App.CurrentPosition.Longitude : 0, UseCurrentPosition ? App.CurrentPosition.Latitude : 0);
                        
-                        if( App.VerboseLogging )
-                        {
-                            await ActivityLogger.WriteTraceAsync( "Low", Logger, "OnCreate:" + _result.ToString() );
-                        }
-
-                        VendorSaved?.Invoke( new EventArgs(), VendorName );
+                    if( App.VerboseLogging )
+                    {
+                        await ActivityLogger.WriteTraceAsync( "Low", Logger, "OnCreate:" + _result.ToString() );
                     }
+
+                    VendorSaved?.Invoke( new EventArgs(), VendorName );
                 }
                 else
                 {

@@ -70,7 +70,7 @@ namespace MobileTime_vNext.Views
         private void PickerAssets_SelectedIndexChanged(object sender, EventArgs e)
         {
             Picker picker = (Picker)sender;
-            var selectedItem = picker.SelectedItem as Object;
+            var selectedItem = picker.SelectedItem;
 
             ViewModel.CommandSelectAssetType.Execute(selectedItem as AssetType);
         }

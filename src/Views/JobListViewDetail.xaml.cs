@@ -25,7 +25,7 @@ namespace MobileTime_vNext.Views
             }
         }
 
-        public new JobListViewDetailModel ViewModel
+        public JobListViewDetailModel ViewModel
         {
             get { return BindingContext as JobListViewDetailModel; }
             set
