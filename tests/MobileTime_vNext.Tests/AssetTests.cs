@@ -1,5 +1,5 @@
 /*
- * The Asset tab: J21 asset types and assets, J22 moving an asset.
+ * The Asset tab: asset types and assets, moving an asset.
  */
 using MobileTime_vNext.ViewModels;
 using Xunit;
@@ -9,7 +9,7 @@ namespace MobileTime_vNext.Tests
     public class AssetTests
     {
         [Fact]
-        public void J21_TypesListAssetsRefreshAndComingBackReloadsTypes()
+        public void TypesListAssetsRefreshAndComingBackReloadsTypes()
         {
             using var run = new AppRun();
             run.SignIn();
@@ -29,7 +29,7 @@ namespace MobileTime_vNext.Tests
         }
 
         [Fact]
-        public void J22_MovingAnAssetNeedsALocationAndSavesCustomerJobAndLocation()
+        public void MovingAnAssetNeedsALocationAndSavesCustomerJobAndLocation()
         {
             using var run = new AppRun();
             run.SignIn();

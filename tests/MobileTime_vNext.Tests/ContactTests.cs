@@ -1,5 +1,5 @@
 /*
- * J17 phone book: contacts with their availability, filter, refresh, and call, message, email.
+ * Phone book: contacts with their availability, filter, refresh, and call, message, email.
  */
 using Xunit;
 
@@ -8,7 +8,7 @@ namespace MobileTime_vNext.Tests
     public class ContactTests
     {
         [Fact]
-        public void J17_PhoneBookFiltersRefreshesAndOpensTelSmsAndMailto()
+        public void PhoneBookFiltersRefreshesAndOpensTelSmsAndMailto()
         {
             using var run = new AppRun();
             run.SignIn();

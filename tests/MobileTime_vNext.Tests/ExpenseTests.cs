@@ -1,5 +1,5 @@
 /*
- * The Expense tab: J23 an expense with its photo (and its alerts and failed upload), J24 vendor
+ * The Expense tab: an expense with its photo (and its alerts and failed upload), vendor
  * search and creation.
  */
 using Xunit;
@@ -9,7 +9,7 @@ namespace MobileTime_vNext.Tests
     public class ExpenseTests
     {
         [Fact]
-        public void J23_GasExpenseWithJobVendorAmountReceiptAndPhotoIsSaved()
+        public void GasExpenseWithJobVendorAmountReceiptAndPhotoIsSaved()
         {
             using var run = new AppRun();
             run.SignIn();
@@ -44,7 +44,7 @@ namespace MobileTime_vNext.Tests
         }
 
         [Fact]
-        public void J23_FailedUploadDeletesTheExpenseAndSaysSo()
+        public void FailedUploadDeletesTheExpenseAndSaysSo()
         {
             using var run = new AppRun(photo: "hostsettings.json");
             run.SignIn();
@@ -61,7 +61,7 @@ namespace MobileTime_vNext.Tests
         }
 
         [Fact]
-        public void J23_WithoutAPhotoTheCameraIsUnavailable()
+        public void WithoutAPhotoTheCameraIsUnavailable()
         {
             using var run = new AppRun(photo: null);
             run.SignIn();
@@ -73,7 +73,7 @@ namespace MobileTime_vNext.Tests
         }
 
         [Fact]
-        public void J24_VendorsNearThePositionFilteredAndCreatedWithOrWithoutLocation()
+        public void VendorsNearThePositionFilteredAndCreatedWithOrWithoutLocation()
         {
             using var run = new AppRun();
             run.SignIn();

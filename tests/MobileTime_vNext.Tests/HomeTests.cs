@@ -1,6 +1,6 @@
 /*
- * The Home tab: J4 status sync, J5 connectivity, J6 position, J7 time clock, J16 chat
- * availability, J18 write log; and the dashboard's status branches.
+ * The Home tab: status sync, connectivity, position, time clock, chat
+ * availability, write log; and the dashboard's status branches.
  */
 using MobileTime_vNext.Classes;
 using MobileTime_vNext.Models;
@@ -15,7 +15,7 @@ namespace MobileTime_vNext.Tests
     public class HomeTests
     {
         [Fact]
-        public void J4_TimerSyncFillsHomeFromTheServersPunchStatus()
+        public void TimerSyncFillsHomeFromTheServersPunchStatus()
         {
             using var run = new AppRun();
             run.SignIn();
@@ -58,7 +58,7 @@ namespace MobileTime_vNext.Tests
         }
 
         [Fact]
-        public void J5_NetworkOffShowsUnableAndOnBringsStatusBackOnNextSync()
+        public void NetworkOffShowsUnableAndOnBringsStatusBackOnNextSync()
         {
             using var run = new AppRun();
             run.SignIn();
@@ -74,7 +74,7 @@ namespace MobileTime_vNext.Tests
         }
 
         [Fact]
-        public void J6_DevicePositionReachesTheAppAndTheStatusSync()
+        public void DevicePositionReachesTheAppAndTheStatusSync()
         {
             using var run = new AppRun();
             run.SignIn();
@@ -86,7 +86,7 @@ namespace MobileTime_vNext.Tests
         }
 
         [Fact]
-        public void J7_TimeClockAsksAndYesPunchesInWhileNoChangesNothing()
+        public void TimeClockAsksAndYesPunchesInWhileNoChangesNothing()
         {
             using var run = new AppRun();
             run.SignIn();
@@ -103,7 +103,7 @@ namespace MobileTime_vNext.Tests
         }
 
         [Fact]
-        public void J7_RefusedPunchShowsPunchActionFailed()
+        public void RefusedPunchShowsPunchActionFailed()
         {
             using var run = new AppRun();
             run.SignIn();
@@ -114,7 +114,7 @@ namespace MobileTime_vNext.Tests
         }
 
         [Fact]
-        public void J16_CallStatusTogglesAvailabilityOnTheChatService()
+        public void CallStatusTogglesAvailabilityOnTheChatService()
         {
             using var run = new AppRun();
             run.SignIn();
@@ -127,7 +127,7 @@ namespace MobileTime_vNext.Tests
         }
 
         [Fact]
-        public void J18_WriteLogSendsATestErrorAndATrace()
+        public void WriteLogSendsATestErrorAndATrace()
         {
             using var run = new AppRun();
             run.SignIn();

@@ -1,5 +1,5 @@
 /*
- * The Jobs tab: J19 a customer's job list, J20 creating a job (CreateJob claim, missing customer
+ * The Jobs tab: a customer's job list, creating a job (CreateJob claim, missing customer
  * and title), also from the job search.
  */
 using Xunit;
@@ -15,7 +15,7 @@ namespace MobileTime_vNext.Tests
         }
 
         [Fact]
-        public void J19_CustomersJobsAreListedAndReloadOnPull()
+        public void CustomersJobsAreListedAndReloadOnPull()
         {
             using var run = new AppRun();
             run.SignIn();
@@ -29,7 +29,7 @@ namespace MobileTime_vNext.Tests
         }
 
         [Fact]
-        public void J20_NewJobNeedsACustomerAndATitleAndCreatesProjectAndTask()
+        public void NewJobNeedsACustomerAndATitleAndCreatesProjectAndTask()
         {
             using var run = new AppRun();
             run.SignIn();
@@ -55,7 +55,7 @@ namespace MobileTime_vNext.Tests
         }
 
         [Fact]
-        public void J20_NewFromTheJobSearchShowsTheNewJob()
+        public void NewFromTheJobSearchShowsTheNewJob()
         {
             using var run = new AppRun();
             run.SignIn();
@@ -74,7 +74,7 @@ namespace MobileTime_vNext.Tests
         }
 
         [Fact]
-        public void J20_NewIsDisabledWithoutTheCreateJobClaim()
+        public void NewIsDisabledWithoutTheCreateJobClaim()
         {
             using var run = new AppRun();
             run.SignIn("asmith", "Secret#2");

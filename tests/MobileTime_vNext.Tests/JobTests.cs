@@ -1,6 +1,6 @@
 /*
- * Jobs from the Home tab: J8 punch into a job, J9 punch out of it, J10 its materials, J11 a job
- * expense, J12 task search, J13 edit and J14 delete a task; and the alerts they rest on.
+ * Jobs from the Home tab: punch into a job, punch out of it, its materials, a job
+ * expense, task search, edit and delete a task; and the alerts they rest on.
  */
 using MobileTime_vNext.StandIn;
 using MobileTime_vNext.ViewModels;
@@ -25,7 +25,7 @@ namespace MobileTime_vNext.Tests
         }
 
         [Fact]
-        public void J8_PunchIntoAJobNearThePositionWithItsLocation()
+        public void PunchIntoAJobNearThePositionWithItsLocation()
         {
             using var run = new AppRun();
             run.SignIn();
@@ -52,7 +52,7 @@ namespace MobileTime_vNext.Tests
         }
 
         [Fact]
-        public void J8_JobAndCustomerSelectionsAreRequired()
+        public void JobAndCustomerSelectionsAreRequired()
         {
             using var run = new AppRun();
             run.SignIn();
@@ -67,7 +67,7 @@ namespace MobileTime_vNext.Tests
         }
 
         [Fact]
-        public void J9_PunchOutClosesTheTaskWithEndTimeLunchWorkAndMaterials()
+        public void PunchOutClosesTheTaskWithEndTimeLunchWorkAndMaterials()
         {
             using var run = new AppRun();
             var entry = InRoofRepair(run);
@@ -89,7 +89,7 @@ namespace MobileTime_vNext.Tests
         }
     
         [Fact]
-        public void J10_MaterialsOfTheTaskListAndReloadOnPull()
+        public void MaterialsOfTheTaskListAndReloadOnPull()
         {
             using var run = new AppRun();
             var entry = InRoofRepair(run);
@@ -103,7 +103,7 @@ namespace MobileTime_vNext.Tests
         }
 
         [Fact]
-        public void J10_MaterialsWithoutATaskAlertUnableToLocateTask()
+        public void MaterialsWithoutATaskAlertUnableToLocateTask()
         {
             using var run = new AppRun();
             run.SignIn();
@@ -116,7 +116,7 @@ namespace MobileTime_vNext.Tests
         }
 
         [Fact]
-        public void J11_JobExpenseIsRecordedAgainstTheTaskAndAsksForAnother()
+        public void JobExpenseIsRecordedAgainstTheTaskAndAsksForAnother()
         {
             using var run = new AppRun();
             var entry = InRoofRepair(run);
@@ -143,7 +143,7 @@ namespace MobileTime_vNext.Tests
         }
 
         [Fact]
-        public void J12_TaskSearchListsTheDaysEntries()
+        public void TaskSearchListsTheDaysEntries()
         {
             using var run = new AppRun();
             run.SignIn();
@@ -159,7 +159,7 @@ namespace MobileTime_vNext.Tests
         }
 
         [Fact]
-        public void J13_EditATaskUpdatesItOnTheServerAndTheListRefreshes()
+        public void EditATaskUpdatesItOnTheServerAndTheListRefreshes()
         {
             using var run = new AppRun();
             run.SignIn();
@@ -179,7 +179,7 @@ namespace MobileTime_vNext.Tests
         }
 
         [Fact]
-        public void J14_DeleteATaskOnlyWhenConfirmed()
+        public void DeleteATaskOnlyWhenConfirmed()
         {
             using var run = new AppRun();
             run.SignIn();

@@ -1,5 +1,5 @@
 /*
- * J15 mileage: odometer start, last-3-digit end rolling over 1000, the override, the
+ * Mileage: odometer start, last-3-digit end rolling over 1000, the override, the
  * over-100-miles question, the missing-field alerts and the remembered vehicle.
  */
 using Xunit;
@@ -15,7 +15,7 @@ namespace MobileTime_vNext.Tests
         }
 
         [Fact]
-        public void J15_MileageIsSavedUpdatedAndTheVehicleRemembered()
+        public void MileageIsSavedUpdatedAndTheVehicleRemembered()
         {
             using var run = new AppRun();
             run.SignIn();
@@ -35,7 +35,7 @@ namespace MobileTime_vNext.Tests
         }
 
         [Fact]
-        public void J15_EndMilesRollOverAThousandAskOverAHundredAndTheOverrideTakesAllDigits()
+        public void EndMilesRollOverAThousandAskOverAHundredAndTheOverrideTakesAllDigits()
         {
             using var run = new AppRun();
             run.SignIn();
@@ -58,7 +58,7 @@ namespace MobileTime_vNext.Tests
         }
 
         [Fact]
-        public void J15_MissingVehicleLocationOrMilesGetTheirAlerts()
+        public void MissingVehicleLocationOrMilesGetTheirAlerts()
         {
             using var run = new AppRun();
             run.SignIn();

@@ -1,5 +1,5 @@
 /*
- * J1 start and restore a login, J2 sign in, J3 log out; and the token decryption they rest on.
+ * Start and restore a login, sign in, log out; and the token decryption they rest on.
  */
 using System.Security.Cryptography;
 using System.Security.Cryptography.X509Certificates;
@@ -16,7 +16,7 @@ namespace MobileTime_vNext.Tests
     public class SignInTests
     {
         [Fact]
-        public void J1_RestoresSavedLoginWithTabsClaimsTimerAndListener()
+        public void RestoresSavedLoginWithTabsClaimsTimerAndListener()
         {
             using var run = new AppRun();
             Assert.Contains("== LoginView ==", run.Shown);
@@ -37,7 +37,7 @@ namespace MobileTime_vNext.Tests
         }
 
         [Fact]
-        public void J1_RefusedLocationPermissionShowsSignInAndClearsSession()
+        public void RefusedLocationPermissionShowsSignInAndClearsSession()
         {
             using var run = new AppRun(permission: "Denied");
             run.SignIn();
@@ -50,7 +50,7 @@ namespace MobileTime_vNext.Tests
         }
 
         [Fact]
-        public void J2_SignInSavesCredentialsAndClaimsAndShowsTabs()
+        public void SignInSavesCredentialsAndClaimsAndShowsTabs()
         {
             using var run = new AppRun();
 
@@ -67,7 +67,7 @@ namespace MobileTime_vNext.Tests
         }
 
         [Fact]
-        public void J2_WrongPasswordIsRefusedAndSignInStays()
+        public void WrongPasswordIsRefusedAndSignInStays()
         {
             using var run = new AppRun();
 
@@ -79,7 +79,7 @@ namespace MobileTime_vNext.Tests
         }
 
         [Fact]
-        public void J2_TokenTheLegacyServiceRefusesIsLoggedAndSignInComesBack()
+        public void TokenTheLegacyServiceRefusesIsLoggedAndSignInComesBack()
         {
             using var run = new AppRun();
             var login = (LoginView)Application.Current.MainPage;
@@ -92,7 +92,7 @@ namespace MobileTime_vNext.Tests
         }
 
         [Fact]
-        public void J3_LogoutClearsCredentialsStopsTimerAndNextStartAsksAgain()
+        public void LogoutClearsCredentialsStopsTimerAndNextStartAsksAgain()
         {
             using var run = new AppRun();
             run.SignIn();
