@@ -227,12 +227,7 @@ namespace MobileTime_vNext.ViewModels
             if (file == null)
                 return;
 
-            var stream = file.GetStream();
-            var ms = new MemoryStream();
-            stream.CopyTo(ms);
-            var data = imageData = ms.ToArray();
-            file.Dispose();
-            ImageSource = ImageSource.FromStream(() => new MemoryStream(data));
+            ShowPhoto(file);
         }
         private async Task PickPhotoClick()
         {
@@ -249,6 +244,11 @@ namespace MobileTime_vNext.ViewModels
             if (file == null)
                 return;
 
+            ShowPhoto(file);
+        }
+        /// <summary>Keeps the photo's bytes for the upload and shows a copy of them.</summary>
+        private void ShowPhoto(MediaFile file)
+        {
             var stream = file.GetStream();
             var ms = new MemoryStream();
             stream.CopyTo(ms);
