@@ -292,16 +292,14 @@ namespace MobileTime_vNext
         /// </summary>
         void Current_ConnectivityChanged(object sender, ConnectivityChangedEventArgs e)
         {
+            if (t != null)
+                t.Dispose();
             if (e.IsConnected == false)
             {
-                if (t != null)
-                    t.Dispose();
                 CurrentStatus = (int)Status.Offline;
             }
             else
             {
-                if (t != null)
-                    t.Dispose();
                 CurrentStatus = (int)Status.Available;
                 var checker = new StatusChecker(10);
                 var autoEvent = new AutoResetEvent(true);
